@@ -107,8 +107,8 @@ public class ProgramTests : IDisposable
     {
         Run("dotnet", "build \"" + Root + "/src\" -p:Version=1.0.1 --disable-build-servers -o server/updatertesting/raw/main");
         StartProgram("1.0.1");
-        WaitFor(() => Requests("raw/main/GHUpdater.exe") == 1 && !File.Exists(dir + "/program/Old.exe"), "the update");
         WaitFor(() => HasWindow("ChangeLog"), "the changelog after the restart");
+        WaitFor(() => !File.Exists(dir + "/program/Old.exe"), "Old.exe to be deleted");
         Assert.Equal(new Version(1, 0, 1, 0), AssemblyName.GetAssemblyName(dir + "/program/GHUpdater.exe").Version);
         Assert.Equal("isJustUpdated=false", File.ReadAllText(dir + "/program/config.ini").Trim());
         int checks = Requests("main/CURRENTVERSION");

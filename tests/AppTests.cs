@@ -7,10 +7,12 @@ using Xunit;
 public class AppTests
 {
     [Fact]
-    public void VersionToIntJoinsTheDigitsAndGivesZeroForNoNumber()
+    public void VersionToIntOrdersEachPartAndGivesZeroForNoNumber()
     {
         Assert.True(App.VersionToInt("1.0.0") < App.VersionToInt("1.0.1\n"));
         Assert.Equal(0, App.VersionToInt("1.0.0+abc"));
+        Assert.True(App.VersionToInt("1.9.1") < App.VersionToInt("1.10"));
+        Assert.True(App.VersionToInt("1.0.0.0") < App.VersionToInt("1.0.1"));
     }
 
     [Fact]

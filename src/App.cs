@@ -147,13 +147,13 @@ namespace GHUpdater
                 return;
             }
 
-            if (File.Exists("Old.exe"))
+            if (File.Exists(Application.StartupPath + "\\Old.exe"))
             {
-                File.Delete("Old.exe");
+                File.Delete(Application.StartupPath + "\\Old.exe");
             }
 
-            File.Move(Application.ProductName + ".exe", "Old.exe");
-            File.Move("Update.exe", Application.ProductName + ".exe");
+            File.Move(Application.StartupPath + "\\" + Application.ProductName + ".exe", Application.StartupPath + "\\Old.exe");
+            File.Move(Application.StartupPath + "\\Update.exe", Application.StartupPath + "\\" + Application.ProductName + ".exe");
             var configValues = new Dictionary<string, string> { ["isJustUpdated"] = "true" };
             WriteConfig(configValues);
 
@@ -163,14 +163,14 @@ namespace GHUpdater
         }
         private void BeginUpdate()
         {
-            if (File.Exists("Old.exe"))
+            if (File.Exists(Application.StartupPath + "\\Old.exe"))
             {
-                File.Delete("Old.exe");
+                File.Delete(Application.StartupPath + "\\Old.exe");
             }
             using (WebClient client = new WebClient())
             {
                 client.DownloadFileCompleted += new AsyncCompletedEventHandler(DownloadCompleted);
-                client.DownloadFileAsync(new System.Uri("https://updates.example/updatertesting/raw/main/" + Application.ProductName + ".exe"), "Update.exe");
+                client.DownloadFileAsync(new System.Uri("https://updates.example/updatertesting/raw/main/" + Application.ProductName + ".exe"), Application.StartupPath + "\\Update.exe");
             }
         }
         

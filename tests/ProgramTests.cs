@@ -68,7 +68,7 @@ public class ProgramTests : IDisposable
         lock (requests) return requests.Count(line => line != null && line.Contains("GET /updatertesting/" + path));
     }
 
-    Process StartProgram(string servedVersion)
+    Process StartProgram(string servedVersion, string folder = "/program")
     {
         if (servedVersion != null)
         {
@@ -79,7 +79,7 @@ public class ProgramTests : IDisposable
             server.BeginErrorReadLine();
             WaitFor(() => { try { new TcpClient("127.0.0.1", 443).Close(); return true; } catch (SocketException) { return false; } }, "the update server");
         }
-        var program = Start("mono", "GHUpdater.exe", "/program");
+        var program = Start("mono", dir + "/program/GHUpdater.exe", folder);
         WaitFor(() => HasWindow("Form1"), "the window Form1");
         return program;
     }
@@ -106,7 +106,7 @@ public class ProgramTests : IDisposable
     public void UpdatesToTheHigherServedVersionAndRestartsOnce()
     {
         Run("dotnet", "build \"" + Root + "/src\" -p:Version=1.0.1 --disable-build-servers -o server/updatertesting/raw/main");
-        StartProgram("1.0.1");
+        StartProgram("1.0.1", ""); // from another folder, as a shortcut starts it
         WaitFor(() => HasWindow("ChangeLog"), "the changelog after the restart");
         WaitFor(() => !File.Exists(dir + "/program/Old.exe"), "Old.exe to be deleted");
         Assert.Equal(new Version(1, 0, 1, 0), AssemblyName.GetAssemblyName(dir + "/program/GHUpdater.exe").Version);

@@ -130,11 +130,16 @@ namespace GHUpdater
                 {
                     BeginUpdate();
                 }
+                else
+                {
+                    timer1.Start();
+                }
 
             }
             catch
             {
                 MessageBox.Show("Failed to check for updates! Check internet connection and try again?!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                timer1.Start();
                 
             }
 
@@ -144,6 +149,7 @@ namespace GHUpdater
         {
             if (e.Error != null || e.Cancelled)
             {
+                timer1.Start();
                 return;
             }
 
@@ -185,6 +191,7 @@ namespace GHUpdater
 
         private void CheckForUpdates_Timer_Tick(object sender, EventArgs e)
         {
+            timer1.Stop(); // CheckForUpdates starts it again, unless an update is being downloaded
             if (displayOnce == true)
             {
                 CheckForUpdates();

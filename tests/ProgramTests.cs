@@ -117,6 +117,17 @@ public class ProgramTests : IDisposable
     }
 
     [Fact]
+    public void ChecksNoMoreWhileTheUpdateDownloads()
+    {
+        Directory.CreateDirectory(dir + "/server/updatertesting/raw/main");
+        Run("mkfifo", "server/updatertesting/raw/main/GHUpdater.exe"); // a download that does not end
+        StartProgram("1.0.1");
+        WaitFor(() => Requests("main/CURRENTVERSION") >= 1, "the update check");
+        Thread.Sleep(3000);
+        Assert.Equal(1, Requests("main/CURRENTVERSION"));
+    }
+
+    [Fact]
     public void Button1ShowsTheServedChangelog()
     {
         StartProgram("1.0.0");

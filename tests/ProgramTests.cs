@@ -25,7 +25,7 @@ public class ProgramTests : IDisposable
         Directory.CreateDirectory(dir + "/program");
         Directory.CreateDirectory(dir + "/server/updatertesting/main");
         File.Copy(typeof(App).Assembly.Location, dir + "/program/GHUpdater.exe");
-        display = ":" + Start("Xvfb", "-displayfd 1").StandardOutput.ReadLine();
+        display = ":" + Start("Xvfb", "-displayfd 1 -noreset").StandardOutput.ReadLine();
     }
 
     public void Dispose()

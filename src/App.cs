@@ -123,10 +123,10 @@ namespace GHUpdater
                     currentVersion = Application.ProductVersion ?? "";
                     latestVersion = versionchecker.DownloadString("https://updates.example/updatertesting/main/CURRENTVERSION");                
                 }
-                int intLatestVer = VersionToInt(currentVersion);
-                int intCurrentVer = VersionToInt(latestVersion);
+                int intCurrentVer = VersionToInt(currentVersion);
+                int intLatestVer = VersionToInt(latestVersion);
 
-                if (intLatestVer < intCurrentVer)
+                if (intCurrentVer < intLatestVer)
                 {
                     BeginUpdate();
                 }

@@ -100,9 +100,9 @@ namespace GHUpdater
         public static int VersionToInt(string version)
         {
             string[] split = (version.Trim() + ".0.0.0").Split('.');
-            string spacesless = string.Join("", split.Take(4).Select(part => part.PadLeft(2, '0'))); // two digits a part, so 1.10 > 1.9.1
+            string digits = string.Join("", split.Take(4).Select(part => part.PadLeft(2, '0'))); // two digits a part, so 1.10 > 1.9.1
 
-            if (int.TryParse(spacesless, out int stringtoint))
+            if (int.TryParse(digits, out int stringtoint))
             {
                 return stringtoint;
             }

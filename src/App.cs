@@ -183,10 +183,10 @@ namespace GHUpdater
         private void button1_Click(object sender, EventArgs e)
         {
             TopMost = false;
-            ChangeLog form2 = new ChangeLog();
+            ChangeLog changeLogForm = new ChangeLog();
             // Display the second form
-            form2.Show();
-            form2.TopMost = true;
+            changeLogForm.Show();
+            changeLogForm.TopMost = true;
         }
 
         private void CheckForUpdates_Timer_Tick(object sender, EventArgs e)
